@@ -1,0 +1,12 @@
+namespace VoiceNotes
+{
+    /// <summary>
+    /// Empty class exposed as a resource for localized text bindings.
+    /// </summary>
+    public class LocalizedStrings
+    {
+        public LocalizedStrings()
+        {
+        }
+    }
+}
