@@ -31,6 +31,23 @@ namespace VoiceNotes {
             }
             microphone.BufferDuration = TimeSpan.FromSeconds(1);
             microphone.BufferReady += new EventHandler<EventArgs>(OnMicrophoneBufferReady);
+
+            // Settings and About are reached from the application bar's menu.
+            ApplicationBar = new ApplicationBar();
+            ApplicationBar.Opacity = 0.99;
+            ApplicationBar.Mode = ApplicationBarMode.Minimized;
+            ApplicationBarMenuItem miSettings = new ApplicationBarMenuItem();
+            miSettings.Text = "设置";
+            miSettings.Click += (s, e) => {
+                this.NavigationService.Navigate(new Uri("/Settings.xaml", UriKind.Relative));
+            };
+            ApplicationBar.MenuItems.Add(miSettings);
+            ApplicationBarMenuItem miAbout = new ApplicationBarMenuItem();
+            miAbout.Text = "关于";
+            miAbout.Click += (s, e) => {
+                this.NavigationService.Navigate(new Uri("/About.xaml", UriKind.Relative));
+            };
+            ApplicationBar.MenuItems.Add(miAbout);
         }
         #endregion
 
@@ -223,6 +240,45 @@ namespace VoiceNotes {
 
         private void imgStop_Tap(object sender, System.Windows.Input.GestureEventArgs e) {
             StopRecording();
+        }
+
+        private void imgMicp_Tap(object sender, System.Windows.Input.GestureEventArgs e) {
+            // A new recording starts only while the microphone is stopped.
+            if (microphone.State == MicrophoneState.Stopped) {
+                memoBufferCollection.Clear();
+                tsLen = TimeSpan.Zero;
+                microphone.Start();
+                popup.IsOpen = true;
+                tbTips.Text = "录音...";
+                imgPause.Source = new BitmapImage() { UriSource = new Uri("/Images/pause.png", UriKind.Relative) };
+            }
+        }
+
+        private void StopRecording() {
+            microphone.Stop();
+            // The collected buffers are written to the new note's SavePath in isolated storage.
+            Voice mv = new Voice();
+            using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForApplication()) {
+                using (IsolatedStorageFileStream stream = file.CreateFile(mv.SavePath)) {
+                    foreach (byte[] buffer in memoBufferCollection) {
+                        stream.Write(buffer, 0, buffer.Length);
+                    }
+                    mv.VoiceByte = (int)stream.Length;
+                }
+            }
+            // The title is the settings' title, or 记录, followed by the running number SumVN.
+            mv.Title = (settings.Contains("Title") ? settings["Title"].ToString() : "记录") + settings["SumVN"];
+            mv.PlayLength = (int)tsLen.TotalSeconds;
+            App.VM.Add(mv);
+            App.VM.SaveChangesToDB();
+            settings["SumVN"] = (int)settings["SumVN"] + 1;
+
+            memoBufferCollection.Clear();
+            tsLen = TimeSpan.Zero;
+            tbTime.Text = new FormatData().FTime(tsLen);
+            tbTips.Text = "";
+            popup.IsOpen = false;
+            ShowHubTitle();
         }
     }
 }
