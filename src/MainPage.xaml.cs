@@ -139,10 +139,9 @@ namespace VoiceNotes {
                 MenuItem miTp = new MenuItem();
                 miTp.Header = "固定到主屏幕";
                 miTp.Click += (object s, RoutedEventArgs w) => {
-                    // The lookup matches any pinned tile whose URI contains the id text, so a note
-                    // with id 1 also matches a pinned tile for id 12 and would not get its own
-                    // tile.
-                    var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + (ht.DataContext as Voice).VoiceId));
+                    // The lookup matches the pinned tile whose URI ends with this note's id, so a
+                    // note with id 1 does not match a pinned tile for id 12.
+                    var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + (ht.DataContext as Voice).VoiceId));
                     if (tile == null) {
                         StandardTileData newTileData = new StandardTileData();
                         if (mv.LinkPic == null) {
@@ -177,7 +176,7 @@ namespace VoiceNotes {
                     if (res == MessageBoxResult.OK) {
                         // The pinned tile is removed before the note itself, so the home screen
                         // keeps no tile pointing at a deleted note.
-                        var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + (ht.DataContext as Voice).VoiceId));
+                        var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + (ht.DataContext as Voice).VoiceId));
                         if (tile != null) {
                             tile.Delete();
                         }
@@ -187,10 +186,9 @@ namespace VoiceNotes {
                                 file.DeleteFile((ht.DataContext as Voice).SavePath);
                             }
 
-                            // LinkPic is checked and deleted as given, without the
-                            // Shared\ShellContent\ folder used when the picture is loaded.
-                            if ((ht.DataContext as Voice).LinkPic != null && file.FileExists((ht.DataContext as Voice).LinkPic)) {
-                                file.DeleteFile((ht.DataContext as Voice).LinkPic);
+                            // The picture lives in the Shared\ShellContent\ folder it is loaded from.
+                            if ((ht.DataContext as Voice).LinkPic != null && file.FileExists("Shared\\ShellContent\\" + (ht.DataContext as Voice).LinkPic)) {
+                                file.DeleteFile("Shared\\ShellContent\\" + (ht.DataContext as Voice).LinkPic);
                             }
                         }
 

@@ -67,7 +67,7 @@ namespace VoiceNotes
             {
                 // A note already pinned is found by its tile's navigation URI, so pinning it twice
                 // does nothing.
-                ShellTile var_Tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + mv.VoiceId));
+                ShellTile var_Tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
                 if (var_Tile == null)
                 {
                     StandardTileData var_standTile = new StandardTileData();
@@ -96,7 +96,7 @@ namespace VoiceNotes
                 if (MessageBox.Show("你确定要删除这个记事吗?", "删除", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     // The tile is removed first, so no pin is left pointing at the deleted note.
-                    ShellTile var_Tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + mv.VoiceId));
+                    ShellTile var_Tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
                     if (var_Tile != null)
                         var_Tile.Delete();
                     using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
@@ -107,9 +107,9 @@ namespace VoiceNotes
                         {
                             isoStore.DeleteFile(mv.SavePath);
                         }
-                        if (mv.LinkPic != null && isoStore.FileExists(mv.LinkPic))
+                        if (mv.LinkPic != null && isoStore.FileExists("Shared\\ShellContent\\" + mv.LinkPic))
                         {
-                            isoStore.DeleteFile(mv.LinkPic);
+                            isoStore.DeleteFile("Shared\\ShellContent\\" + mv.LinkPic);
                         }
                     }
                     // The note leaves this page's list, then the shared data, and only

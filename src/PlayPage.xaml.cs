@@ -45,9 +45,9 @@ namespace VoiceNotes
             fiex.Text = "固定到主屏幕";
             fiex.Click += (sender, e) =>
             {
-                // Tiles are matched by the VoiceId text in their URI, so VoiceId=1 also matches a
-                // tile for VoiceId=12.
-                ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + mv.VoiceId));
+                // Tiles are matched by the VoiceId at the end of their URI, so VoiceId=1 does not
+                // match a tile for VoiceId=12.
+                ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
                 if (tile == null)
                 {
                     StandardTileData newTileData = new StandardTileData();
@@ -85,7 +85,7 @@ namespace VoiceNotes
                 MessageBoxResult result = MessageBox.Show("你确定要删除这个记事吗?", "删除", MessageBoxButton.OKCancel);
                 if (result == MessageBoxResult.OK)
                 {
-                    ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + mv.VoiceId));
+                    ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
                     if (tile != null)
                     {
                         tile.Delete();
@@ -98,12 +98,12 @@ namespace VoiceNotes
                         {
                             userStore.DeleteFile(mv.SavePath);
                         }
-                        // The picture is looked up at the store root, while the thumbnail
-                        // converter reads it from Shared/ShellContent.
+                        // The picture lives in Shared/ShellContent, where the thumbnail converter
+                        // reads it.
                         if (mv.LinkPic != null)
-                            if (userStore.FileExists(mv.LinkPic))
+                            if (userStore.FileExists("Shared\\ShellContent\\" + mv.LinkPic))
                             {
-                                userStore.DeleteFile(mv.LinkPic);
+                                userStore.DeleteFile("Shared\\ShellContent\\" + mv.LinkPic);
                             }
                     }
 
@@ -165,7 +165,7 @@ namespace VoiceNotes
                 // Mono at the microphone sample rate, matching how the raw PCM was recorded.
                 playback = new DynamicSoundEffectInstance(Microphone.Default.SampleRate, AudioChannels.Mono);
                 playback.BufferNeeded += new EventHandler<EventArgs>(OnPlaybackBufferNeeded);
-                if (settings.Contains("保存编辑") && (bool)settings["保存编辑"])
+                if (settings.Contains("AutoVoice") && (bool)settings["AutoVoice"])
                 {
                     playback.Volume = 1f;
                 }

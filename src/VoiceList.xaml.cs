@@ -42,9 +42,9 @@ namespace VoiceNotes
                     ShellTile TileToFind = null; //与删除的图块对应的图块
                     foreach (var item in App.VM.ItemsVoice)
                     {
-                        // Tiles are matched by substring, so a memo with id 1 can also match a
-                        // tile for id 10 or 12.
-                        TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + item.VoiceId));
+                        // Tiles are matched by the id at the end of their URI, so a memo with id 1
+                        // does not match a tile for id 10 or 12.
+                        TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + item.VoiceId));
                         if (TileToFind != null) TileToFind.Delete();  //删除此图块 
                         //删除voice对应的图片文件
 
@@ -58,9 +58,9 @@ namespace VoiceNotes
                             }
 
                             if (item.LinkPic != null)
-                                if (myIsolatedStorage.FileExists(item.LinkPic))
+                                if (myIsolatedStorage.FileExists("Shared\\ShellContent\\" + item.LinkPic))
                                 {
-                                    myIsolatedStorage.DeleteFile(item.LinkPic);
+                                    myIsolatedStorage.DeleteFile("Shared\\ShellContent\\" + item.LinkPic);
                                 }
                         }
 
@@ -105,7 +105,7 @@ namespace VoiceNotes
             if (mi.Tag.ToString() == "1")
             {
                 //查找所有的Tile中是否已经被插入了要求的Tile
-                ShellTile TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + m.VoiceId));
+                ShellTile TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + m.VoiceId));
                 //如果没有被导入
                 if (TileToFind == null)
                 {
@@ -151,7 +151,7 @@ namespace VoiceNotes
                 if (r == MessageBoxResult.OK)
                 {
                     //查找所有的Tile中是否已经被插入了要求的Tile
-                    ShellTile TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("VoiceId=" + m.VoiceId));
+                    ShellTile TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + m.VoiceId));
                     // The pinned tile is removed first so it cannot open a memo that no longer
                     // exists.
                     if (TileToFind != null) TileToFind.Delete();  //删除此图块
@@ -167,9 +167,9 @@ namespace VoiceNotes
                         }
 
                         if (m.LinkPic != null)
-                            if (myIsolatedStorage.FileExists(m.LinkPic))
+                            if (myIsolatedStorage.FileExists("Shared\\ShellContent\\" + m.LinkPic))
                             {
-                                myIsolatedStorage.DeleteFile(m.LinkPic);
+                                myIsolatedStorage.DeleteFile("Shared\\ShellContent\\" + m.LinkPic);
                             }
                     }
 

@@ -258,6 +258,9 @@ namespace System.Windows.Controls.Primitives {
 
 namespace System.Windows.Shapes {
     public class Rectangle : FrameworkElement {
+        internal override string Describe() {
+            return "width " + Width;
+        }
     }
 }
 
@@ -287,7 +290,14 @@ namespace System.Windows.Media.Imaging {
 
         /// Reads and decodes the picture at once, so the stream may be closed afterwards.
         public void SetSource(Stream streamSource) {
-            Bitmap = SKBitmap.Decode(streamSource) ?? throw new InvalidOperationException("Not a picture");
+            Bitmap = Decode(streamSource);
+        }
+
+        /// Reads the stream to its end (SkiaSharp would close it) and decodes the picture.
+        internal static SKBitmap Decode(Stream source) {
+            var data = new MemoryStream();
+            source.CopyTo(data);
+            return SKBitmap.Decode(data.ToArray()) ?? throw new InvalidOperationException("Not a picture");
         }
 
         public override string ToString() {

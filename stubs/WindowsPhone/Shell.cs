@@ -169,12 +169,12 @@ namespace Microsoft.Phone.Tasks {
 namespace Microsoft.Phone {
     public static class PictureDecoder {
         public static WriteableBitmap DecodeJpeg(Stream source) {
-            return new WriteableBitmap(SKBitmap.Decode(source) ?? throw new InvalidOperationException("Not a JPEG"));
+            return new WriteableBitmap(BitmapSource.Decode(source));
         }
 
         /// Decodes the picture and scales it down to fit within the given size.
         public static WriteableBitmap DecodeJpeg(Stream source, int maxPixelWidth, int maxPixelHeight) {
-            using (var full = SKBitmap.Decode(source) ?? throw new InvalidOperationException("Not a JPEG")) {
+            using (var full = BitmapSource.Decode(source)) {
                 double scale = Math.Min(1, Math.Min((double)maxPixelWidth / full.Width, (double)maxPixelHeight / full.Height));
                 var size = new SKImageInfo(Math.Max(1, (int)(full.Width * scale)), Math.Max(1, (int)(full.Height * scale)));
                 return new WriteableBitmap(full.Resize(size, new SKSamplingOptions(SKFilterMode.Linear)));
