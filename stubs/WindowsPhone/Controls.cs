@@ -259,7 +259,7 @@ namespace System.Windows.Controls.Primitives {
 namespace System.Windows.Shapes {
     public class Rectangle : FrameworkElement {
         internal override string Describe() {
-            return "width " + Width;
+            return double.IsNaN(Width) ? null : "width " + Width;
         }
     }
 }
@@ -280,14 +280,6 @@ namespace System.Windows.Media.Imaging {
     public class BitmapSource : ImageSource {
         internal SKBitmap Bitmap;
 
-        public int PixelWidth {
-            get { return Bitmap == null ? 0 : Bitmap.Width; }
-        }
-
-        public int PixelHeight {
-            get { return Bitmap == null ? 0 : Bitmap.Height; }
-        }
-
         /// Reads and decodes the picture at once, so the stream may be closed afterwards.
         public void SetSource(Stream streamSource) {
             Bitmap = Decode(streamSource);
@@ -301,7 +293,7 @@ namespace System.Windows.Media.Imaging {
         }
 
         public override string ToString() {
-            return "picture " + PixelWidth + "x" + PixelHeight;
+            return "picture " + Bitmap.Width + "x" + Bitmap.Height;
         }
     }
 

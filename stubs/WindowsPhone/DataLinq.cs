@@ -7,19 +7,17 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
-using System.Xml;
 using System.Xml.Linq;
 
-namespace System.Data.Linq.Mapping
-{
+namespace System.Data.Linq.Mapping {
     public enum AutoSync { Default, Always, Never, OnInsert, OnUpdate }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class TableAttribute : Attribute { }
+    public sealed class TableAttribute : Attribute {
+    }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-    public sealed class ColumnAttribute : Attribute
-    {
+    public sealed class ColumnAttribute : Attribute {
         public bool IsPrimaryKey { get; set; }
         public bool IsDbGenerated { get; set; }
         public string DbType { get; set; }
@@ -29,183 +27,151 @@ namespace System.Data.Linq.Mapping
     }
 }
 
-namespace System.Data.Linq
-{
-    using System.Data.Linq.Mapping;
-
-    public sealed class Binary
-    {
-        readonly byte[] bytes;
-        public Binary(byte[] value) { bytes = (byte[])value.Clone(); }
-        public byte[] ToArray() => (byte[])bytes.Clone();
+namespace System.Data.Linq {
+    /// The type of the row version columns, which the stand-in does not store.
+    public sealed class Binary {
     }
 
-    public class DataContext : IDisposable
-    {
-        readonly string file;
-        readonly List<ITable> tables = new List<ITable>();
+    /// The context's Table<T> fields are filled at construction with the stored rows, one object
+    /// a row; SubmitChanges writes every row of every table as it now stands.
+    public class DataContext : IDisposable {
+        private readonly string file;
+        private readonly List<ITable> tables = new List<ITable>();
 
         public DataContext(string connectionString) {
-            file = FileName(connectionString);
-            XElement db = DatabaseExists() ? Read() : null;
-            foreach (var f in GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
-                if (!f.FieldType.IsGenericType || f.FieldType.GetGenericTypeDefinition() != typeof(Table<>)) continue;
-                var t = (ITable)Activator.CreateInstance(f.FieldType, true);
-                f.SetValue(this, t);
-                tables.Add(t);
-                t.Load(db?.Elements("Table").FirstOrDefault(e => (string)e.Attribute("Name") == t.Name));
+            file = connectionString.Substring(connectionString.IndexOf("isostore:/") + 10);
+            XElement db = null;
+            if (DatabaseExists()) {
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (var stream = store.OpenFile(file, FileMode.Open, FileAccess.Read)) {
+                    db = XElement.Load(stream, LoadOptions.PreserveWhitespace);
+                }
             }
-        }
-
-        static string FileName(string cs) {
-            string s = cs;
-            foreach (var part in cs.Split(';')) {
-                int i = part.IndexOf('=');
-                if (i > 0 && part.Substring(0, i).Trim().Equals("Data Source", StringComparison.OrdinalIgnoreCase)) s = part.Substring(i + 1);
+            foreach (var field in GetType().GetFields().Where(f => typeof(ITable).IsAssignableFrom(f.FieldType))) {
+                var table = (ITable)Activator.CreateInstance(field.FieldType, true);
+                field.SetValue(this, table);
+                tables.Add(table);
+                table.Load(db?.Elements("Table").FirstOrDefault(e => (string)e.Attribute("Name") == table.Name));
             }
-            s = s.Trim();
-            if (s.StartsWith("isostore:", StringComparison.OrdinalIgnoreCase)) s = s.Substring(9);
-            return s.TrimStart('/');
         }
 
         public bool DatabaseExists() {
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) return store.FileExists(file);
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) {
+                return store.FileExists(file);
+            }
         }
 
         public void CreateDatabase() {
-            if (DatabaseExists()) throw new InvalidOperationException("Database already exists: " + file);
+            if (DatabaseExists()) throw new InvalidOperationException("The database exists already: " + file);
             Write();
         }
 
         public void SubmitChanges() {
-            foreach (var t in tables) t.Submit();
+            foreach (var table in tables) table.Submit();
             Write();
         }
 
-        public void Dispose() { }
-
-        XElement Read() {
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (var f = store.OpenFile(file, FileMode.Open, FileAccess.Read))
-                return XElement.Load(f, LoadOptions.PreserveWhitespace);
+        public void Dispose() {
         }
 
-        void Write() {
-            var x = new XElement("Database", tables.Select(t => t.Save()));
+        private void Write() {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (var f = store.OpenFile(file, FileMode.Create, FileAccess.Write))
-            using (var w = XmlWriter.Create(f, new XmlWriterSettings { Indent = true, NewLineHandling = NewLineHandling.Entitize }))
-                x.Save(w);
+            using (var stream = store.OpenFile(file, FileMode.Create, FileAccess.Write)) {
+                new XElement("Database", tables.Select(t => t.Save())).Save(stream);
+            }
         }
     }
 
-    interface ITable
-    {
+    internal interface ITable {
         string Name { get; }
-        void Load(XElement x);
+        void Load(XElement table);
         void Submit();
         XElement Save();
     }
 
-    public sealed class Table<T> : IEnumerable<T>, ITable where T : class
-    {
-        static readonly Column[] Cols = Column.Of(typeof(T));
-        static readonly Column Id = Cols.FirstOrDefault(c => c.Generated);
-        readonly List<T> rows = new List<T>(), inserts = new List<T>(), deletes = new List<T>();
-        int nextId = 1;
+    public sealed class Table<T> : IEnumerable<T>, ITable where T : class {
+        // The [Column] members of T but the version columns; the IsDbGenerated one is the identity.
+        private static readonly MemberInfo[] Columns = typeof(T).GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(m => m.GetCustomAttribute<Mapping.ColumnAttribute>() is Mapping.ColumnAttribute c && !c.IsVersion).ToArray();
+        private static readonly PropertyInfo Identity = Columns.OfType<PropertyInfo>().FirstOrDefault(p => p.GetCustomAttribute<Mapping.ColumnAttribute>().IsDbGenerated);
+        private readonly List<T> rows = new List<T>();
+        private readonly List<T> inserts = new List<T>();
+        private readonly List<T> deletes = new List<T>();
+        private int nextId = 1;
 
-        internal Table() { }
+        internal Table() {
+        }
+
+        public string Name {
+            get { return typeof(T).Name; }
+        }
 
         public void InsertOnSubmit(T entity) {
-            if (entity == null) throw new ArgumentNullException(nameof(entity));
-            if (!inserts.Any(e => e == entity)) inserts.Add(entity);
+            inserts.Add(entity);
         }
 
         public void DeleteOnSubmit(T entity) {
-            if (entity == null) throw new ArgumentNullException(nameof(entity));
-            if (!deletes.Any(e => e == entity)) deletes.Add(entity);
+            deletes.Add(entity);
         }
 
         public void DeleteAllOnSubmit<TSubEntity>(IEnumerable<TSubEntity> entities) where TSubEntity : T {
-            foreach (T e in entities.ToList()) DeleteOnSubmit(e);
+            deletes.AddRange(entities.Cast<T>().ToList());
         }
 
-        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)rows.ToArray()).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public IEnumerator<T> GetEnumerator() {
+            return rows.ToList().GetEnumerator();
+        }
 
-        string ITable.Name => typeof(T).Name;
+        IEnumerator IEnumerable.GetEnumerator() {
+            return GetEnumerator();
+        }
 
-        void ITable.Load(XElement x) {
-            if (x == null) return;
-            foreach (var r in x.Elements("Row")) {
-                var o = (T)Activator.CreateInstance(typeof(T), true);
-                foreach (var c in Cols) {
-                    var e = r.Element(c.Name);
-                    if (e != null) c.Set(o, Parse(e.Value, c.Type));
+        void ITable.Load(XElement table) {
+            if (table == null) return;
+            nextId = (int)table.Attribute("NextId");
+            foreach (var row in table.Elements("Row")) {
+                var entity = (T)Activator.CreateInstance(typeof(T));
+                foreach (var column in Columns) {
+                    var value = row.Element(column.Name);
+                    if (value != null) Set(column, entity, Parse(value.Value, TypeOf(column)));
                 }
-                rows.Add(o);
-                if (Id != null) nextId = Math.Max(nextId, Convert.ToInt32(Id.Get(o)) + 1);
+                rows.Add(entity);
             }
-            nextId = Math.Max(nextId, (int?)x.Attribute("NextId") ?? 1);
         }
 
+        /// Pending inserts get the next identity, never reused; pending deletes go.
         void ITable.Submit() {
-            foreach (var d in deletes) {
-                rows.RemoveAll(e => e == d);
-                inserts.RemoveAll(e => e == d);
+            foreach (var entity in inserts.Except(deletes)) {
+                if (Identity != null) Identity.SetValue(entity, nextId++);
+                rows.Add(entity);
             }
-            foreach (var n in inserts) {
-                if (rows.Any(e => e == n)) continue;
-                if (Id != null) Id.Set(n, Convert.ChangeType(nextId++, Id.Type));
-                rows.Add(n);
-            }
+            rows.RemoveAll(deletes.Contains);
             inserts.Clear();
             deletes.Clear();
         }
 
-        XElement ITable.Save() =>
-            new XElement("Table", new XAttribute("Name", typeof(T).Name), new XAttribute("NextId", nextId),
-                rows.Select(r => new XElement("Row", Cols.Select(c => {
-                    var v = c.Get(r);
-                    return v == null ? null : new XElement(c.Name, Format(v));
-                }))));
-
-        static object Parse(string s, Type t) {
-            t = Nullable.GetUnderlyingType(t) ?? t;
-            if (t == typeof(DateTime)) return DateTime.Parse(s, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-            if (t.IsEnum) return Enum.Parse(t, s);
-            return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+        XElement ITable.Save() {
+            return new XElement("Table", new XAttribute("Name", Name), new XAttribute("NextId", nextId),
+                rows.Select(row => new XElement("Row", Columns.Select(c => Get(c, row)).Zip(Columns, (value, c) =>
+                    value == null ? null : new XElement(c.Name, value is DateTime d ? d.ToString("o") : Convert.ToString(value, CultureInfo.InvariantCulture))))));
         }
 
-        static string Format(object v) =>
-            v is DateTime d ? d.ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(v, CultureInfo.InvariantCulture);
-    }
-
-    sealed class Column
-    {
-        MemberInfo member;
-        public string Name => member.Name;
-        public Type Type => member is PropertyInfo p ? p.PropertyType : ((FieldInfo)member).FieldType;
-        public bool Generated;
-
-        public object Get(object o) => member is PropertyInfo p ? p.GetValue(o) : ((FieldInfo)member).GetValue(o);
-
-        public void Set(object o, object v) {
-            if (member is PropertyInfo p) p.SetValue(o, v);
-            else ((FieldInfo)member).SetValue(o, v);
+        private static Type TypeOf(MemberInfo column) {
+            return column is PropertyInfo p ? p.PropertyType : ((FieldInfo)column).FieldType;
         }
 
-        public static Column[] Of(Type type) {
-            var list = new List<Column>();
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (var t = type; t != null; t = t.BaseType) {
-                foreach (var m in t.GetMembers(all)) {
-                    var a = m.GetCustomAttribute<ColumnAttribute>();
-                    if (a != null && !a.IsVersion && (m is PropertyInfo || m is FieldInfo))
-                        list.Add(new Column { member = m, Generated = a.IsDbGenerated });
-                }
-            }
-            return list.ToArray();
+        private static object Get(MemberInfo column, T entity) {
+            return column is PropertyInfo p ? p.GetValue(entity) : ((FieldInfo)column).GetValue(entity);
+        }
+
+        private static void Set(MemberInfo column, T entity, object value) {
+            if (column is PropertyInfo p) p.SetValue(entity, value);
+            else ((FieldInfo)column).SetValue(entity, value);
+        }
+
+        private static object Parse(string text, Type type) {
+            return type == typeof(DateTime) ? DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)
+                : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }
 }

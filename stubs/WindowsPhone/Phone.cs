@@ -103,7 +103,7 @@ namespace PhoneHost {
                     case "show": break;
                     default: throw new ArgumentException("Unknown command: " + words[0]);
                 }
-            } catch (Exception ex) when (!(ex is ArgumentException) && !Closed && Application.Current.RaiseUnhandledException(ex)) {
+            } catch (Exception ex) when (!(ex is ArgumentException) && !Closed && Application.Current.RaiseUnhandledException()) {
             }
             return Show();
         }

@@ -16,22 +16,18 @@ namespace System.Windows.Navigation {
     public enum NavigationMode { New, Back }
 
     public class NavigationEventArgs : EventArgs {
-        internal NavigationEventArgs(Uri uri, NavigationMode mode) {
-            Uri = uri;
+        internal NavigationEventArgs(NavigationMode mode) {
             NavigationMode = mode;
         }
 
-        public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs {
-        internal NavigationFailedEventArgs(Uri uri, Exception ex) {
-            Uri = uri;
+        internal NavigationFailedEventArgs(Exception ex) {
             Exception = ex;
         }
 
-        public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
         public bool Handled { get; set; }
     }
@@ -61,7 +57,7 @@ namespace System.Windows.Navigation {
             string[] parts = source.OriginalString.Split('?');
             string type = Xaml.ClassOf(Application.Current.GetType().Assembly, parts[0].TrimStart('/'));
             if (type == null) {
-                var failed = new NavigationFailedEventArgs(source, new InvalidOperationException("No page " + parts[0]));
+                var failed = new NavigationFailedEventArgs(new InvalidOperationException("No page " + parts[0]));
                 frame.RaiseNavigationFailed(failed);
                 if (!failed.Handled) throw failed.Exception;
                 return false;
@@ -70,10 +66,9 @@ namespace System.Windows.Navigation {
             page.NavigationService = this;
             page.NavigationContext = new NavigationContext(parts.Length < 2 ? new Dictionary<string, string>()
                 : parts[1].Split('&').Select(p => p.Split('=')).ToDictionary(p => Uri.UnescapeDataString(p[0]), p => Uri.UnescapeDataString(p.Length > 1 ? p[1] : "")));
-            page.Uri = source;
             var current = frame.Content as Microsoft.Phone.Controls.PhoneApplicationPage;
             if (current != null) {
-                current.OnNavigatedFrom(new NavigationEventArgs(source, NavigationMode.New));
+                current.OnNavigatedFrom(new NavigationEventArgs(NavigationMode.New));
                 backStack.Push(current);
             }
             frame.Show(page, NavigationMode.New);
@@ -83,7 +78,7 @@ namespace System.Windows.Navigation {
         public void GoBack() {
             var current = (Microsoft.Phone.Controls.PhoneApplicationPage)frame.Content;
             var page = backStack.Pop();
-            current.OnNavigatedFrom(new NavigationEventArgs(page.Uri, NavigationMode.Back));
+            current.OnNavigatedFrom(new NavigationEventArgs(NavigationMode.Back));
             frame.Show(page, NavigationMode.Back);
         }
     }
@@ -91,8 +86,6 @@ namespace System.Windows.Navigation {
 
 namespace Microsoft.Phone.Controls {
     public class PhoneApplicationPage : UserControl {
-        internal Uri Uri;
-
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
         public ApplicationBar ApplicationBar { get; set; }
@@ -119,7 +112,7 @@ namespace Microsoft.Phone.Controls {
 
         internal void Show(PhoneApplicationPage page, NavigationMode mode) {
             Content = page;
-            var args = new NavigationEventArgs(page.Uri, mode);
+            var args = new NavigationEventArgs(mode);
             Navigated?.Invoke(this, args);
             page.OnNavigatedTo(args);
         }

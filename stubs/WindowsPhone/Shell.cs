@@ -30,11 +30,9 @@ namespace Microsoft.Phone.Shell {
     }
 
     public class ApplicationBarIconButton : ApplicationBarMenuItem {
+        // The icon is presentation only; the phone's screen shows the button's text.
         public ApplicationBarIconButton(Uri iconUri) {
-            IconUri = iconUri;
         }
-
-        public Uri IconUri { get; set; }
     }
 
     public abstract class ShellTileData {

@@ -36,11 +36,6 @@ namespace System.Windows {
     }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex) {
-            ExceptionObject = ex;
-        }
-
-        public Exception ExceptionObject { get; private set; }
         public bool Handled { get; set; }
     }
 
@@ -72,8 +67,8 @@ namespace System.Windows {
         }
 
         // True when the app's own handler marked the exception handled.
-        internal bool RaiseUnhandledException(Exception ex) {
-            var args = new ApplicationUnhandledExceptionEventArgs(ex);
+        internal bool RaiseUnhandledException() {
+            var args = new ApplicationUnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }
@@ -205,18 +200,11 @@ namespace System.Windows.Threading {
         internal TimeSpan Due;
 
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get; private set; }
         public event EventHandler Tick;
 
         public void Start() {
             Due = Phone.Current.Now + Interval;
-            IsEnabled = true;
             if (!Phone.Current.Timers.Contains(this)) Phone.Current.Timers.Add(this);
-        }
-
-        public void Stop() {
-            IsEnabled = false;
-            Phone.Current.Timers.Remove(this);
         }
 
         internal void RaiseTick() {
