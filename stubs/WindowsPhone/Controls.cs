@@ -182,7 +182,7 @@ namespace System.Windows.Controls {
             Regenerate();
         }
 
-        protected virtual void Regenerate() {
+        private void Regenerate() {
             Containers.Clear();
             foreach (object item in View) {
                 var container = item as UIElement ?? ItemTemplate?.LoadContent() ?? new TextBlock { Text = item?.ToString() };
