@@ -134,9 +134,9 @@ namespace VoiceNotes
                     {
                         mystore.CreateDirectory("Shared\\ShellContent");
                     }
-                    if (mystore.FileExists("Shared\\ShellContent" + mv.LinkPic))
+                    if (mystore.FileExists("Shared\\ShellContent\\" + mv.LinkPic))
                     {
-                        mystore.DeleteFile("Shared\\ShellContent\\"+mv.SavePath+".jpg");
+                        mystore.DeleteFile("Shared\\ShellContent\\" + mv.LinkPic);
                     }
                     var stream = mystore.CreateFile("Shared\\ShellContent\\" + mv.SavePath + ".jpg");
                     // The picture is written at 173x173 pixels with JPEG quality 75. The 0 is the

@@ -90,6 +90,13 @@ namespace VoiceNotes
                     {
                         tile.Delete();
                     }
+                    // Playback is stopped first, so no later buffer request reads the deleted file.
+                    if (playback != null)
+                    {
+                        playback.Stop();
+                        playback.BufferNeeded -= new EventHandler<EventArgs>(OnPlaybackBufferNeeded);
+                        playback = null;
+                    }
                     using (IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         // Audio and picture files are removed before the row, because the row

@@ -118,11 +118,16 @@ namespace VoiceNotes.Tests {
                 if (i == 1) Do("tap lstTag 0");
                 if (i == 1) Do("hold lstVoice 0 删除", "ok");
                 if (i == 2) Do("tap lstVoice 0");
+                if (i == 2) Do("tap imgPlay");
+                if (i == 2) Do("wait 0.5");
                 if (i == 2) Do("appbar 删除", "ok");
                 Assert.Empty(App.VM.ItemsVoice);
                 Assert.False(Store.FileExists(note.SavePath));
                 Assert.Empty(Store.GetFileNames("Shared\\ShellContent\\*"));
                 Assert.Empty(ShellTile.ActiveTiles);
+                // A note deleted while it plays is heard no more.
+                Do("wait 2");
+                Assert.Equal(0, Phone.Speaker.Length);
                 while (!Do("show").StartsWith("== VoiceNotes.MainPage")) Do("back");
             }
         }
