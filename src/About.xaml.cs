@@ -32,10 +32,10 @@ namespace VoiceNotes
             try
             {
                 // No recipient is set, so the user chooses who gets the recommendation.
-                EmailComposeTask var_emailcomposetask = new EmailComposeTask();
-                var_emailcomposetask.Subject = "推荐：VoiceNotes";
-                var_emailcomposetask.Body = "Hi!我正在玩一个很方便的Windows phone 7录音程序：VoiceNotes是一款通过手机设备进行录音，播放等功能的应用！下载地址——http://www.example-studio.example/";
-                var_emailcomposetask.Show();
+                EmailComposeTask emailComposeTask = new EmailComposeTask();
+                emailComposeTask.Subject = "推荐：VoiceNotes";
+                emailComposeTask.Body = "Hi!我正在玩一个很方便的Windows phone 7录音程序：VoiceNotes是一款通过手机设备进行录音，播放等功能的应用！下载地址——http://www.example-studio.example/";
+                emailComposeTask.Show();
             }
             catch { }
         }
@@ -44,10 +44,10 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
                 // CommentUs, MoreRALTADOR and immmooo all open this same address.
-                var_webbrowsertask.Uri = new Uri("http://www.example-studio.example");
-                var_webbrowsertask.Show();
+                webBrowserTask.Uri = new Uri("http://www.example-studio.example");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -56,9 +56,9 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
-                var_webbrowsertask.Uri = new Uri("http://www.example-studio.example");
-                var_webbrowsertask.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://www.example-studio.example");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -67,10 +67,10 @@ namespace VoiceNotes
         {
             try
             {
-                EmailComposeTask var_emailcomposertask = new EmailComposeTask();
+                EmailComposeTask emailComposeTask = new EmailComposeTask();
                 // Only the recipient is filled in; the user writes the subject and body.
-                var_emailcomposertask.To = "support@example-studio.example";
-                var_emailcomposertask.Show();
+                emailComposeTask.To = "support@example-studio.example";
+                emailComposeTask.Show();
             }
             catch { }
         }
@@ -79,9 +79,9 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
-                var_webbrowsertask.Uri = new Uri("http://www.example-studio.example");
-                var_webbrowsertask.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://www.example-studio.example");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -90,10 +90,10 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
                 // button1 to button5 each open one fixed external page in the browser.
-                var_webbrowsertask.Uri = new Uri("http://www.flickr.com/photos/examplestudio/");
-                var_webbrowsertask.Show();
+                webBrowserTask.Uri = new Uri("http://www.flickr.com/photos/examplestudio/");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -102,9 +102,9 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
-                var_webbrowsertask.Uri = new Uri("http://feeds.feedburner.com/examplestudio");
-                var_webbrowsertask.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://feeds.feedburner.com/examplestudio");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -113,9 +113,9 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
-                var_webbrowsertask.Uri = new Uri("http://www.youtube.com/user/examplestudio");
-                var_webbrowsertask.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://www.youtube.com/user/examplestudio");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -124,9 +124,9 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
-                var_webbrowsertask.Uri = new Uri("http://www.facebook.com/pages/ExampleStudio/00000000000");
-                var_webbrowsertask.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://www.facebook.com/pages/ExampleStudio/00000000000");
+                webBrowserTask.Show();
             }
             catch { }
         }
@@ -135,9 +135,9 @@ namespace VoiceNotes
         {
             try
             {
-                WebBrowserTask var_webbrowsertask = new WebBrowserTask();
-                var_webbrowsertask.Uri = new Uri("http://www.twitter.com/examplestudio");
-                var_webbrowsertask.Show();
+                WebBrowserTask webBrowserTask = new WebBrowserTask();
+                webBrowserTask.Uri = new Uri("http://www.twitter.com/examplestudio");
+                webBrowserTask.Show();
             }
             catch { }
         }

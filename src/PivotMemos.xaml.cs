@@ -67,24 +67,24 @@ namespace VoiceNotes
             {
                 // A note already pinned is found by its tile's navigation URI, so pinning it twice
                 // does nothing.
-                ShellTile var_Tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
-                if (var_Tile == null)
+                ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
+                if (tile == null)
                 {
-                    StandardTileData var_standTile = new StandardTileData();
+                    StandardTileData tileData = new StandardTileData();
 
                     if (mv.LinkPic == null)
-                        var_standTile.BackgroundImage = new Uri("/Images/default_note_" + App.Theme + ".png", UriKind.Relative);
+                        tileData.BackgroundImage = new Uri("/Images/default_note_" + App.Theme + ".png", UriKind.Relative);
                     else
-                        var_standTile.BackgroundImage = new Uri("isostore:/Shared/ShellContent/" + mv.LinkPic);
+                        tileData.BackgroundImage = new Uri("isostore:/Shared/ShellContent/" + mv.LinkPic);
 
-                    var_standTile.Title = mv.Title;
+                    tileData.Title = mv.Title;
                     // A count of 0 shows no badge on the tile.
-                    var_standTile.Count = 0;
-                    var_standTile.BackTitle = mv.Title;
+                    tileData.Count = 0;
+                    tileData.BackTitle = mv.Title;
                     // Without remarks, the back of the tile shows the last modify time.
-                    var_standTile.BackContent = mv.Remarks == null ? mv.ModifyTime.ToString() : mv.Remarks;
+                    tileData.BackContent = mv.Remarks == null ? mv.ModifyTime.ToString() : mv.Remarks;
 
-                    ShellTile.Create(new Uri("/PlayPage.xaml?VoiceId=" + mi.CommandParameter.ToString(), UriKind.Relative), var_standTile);
+                    ShellTile.Create(new Uri("/PlayPage.xaml?VoiceId=" + mi.CommandParameter.ToString(), UriKind.Relative), tileData);
                 }
             }
             else if (mi.Tag.ToString() == "2")
@@ -96,9 +96,9 @@ namespace VoiceNotes
                 if (MessageBox.Show("你确定要删除这个记事吗?", "删除", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     // The tile is removed first, so no pin is left pointing at the deleted note.
-                    ShellTile var_Tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
-                    if (var_Tile != null)
-                        var_Tile.Delete();
+                    ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("VoiceId=" + mv.VoiceId));
+                    if (tile != null)
+                        tile.Delete();
                     using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         // Each file is checked first, so a missing recording or picture does not

@@ -41,9 +41,9 @@ namespace VoiceNotes
             this.ApplicationBar = new ApplicationBar();
             this.ApplicationBar.Opacity = 0.99;
             this.ApplicationBar.Mode = ApplicationBarMode.Default;
-            ApplicationBarMenuItem fiex = new ApplicationBarMenuItem();
-            fiex.Text = "固定到主屏幕";
-            fiex.Click += (sender, e) =>
+            ApplicationBarMenuItem pin = new ApplicationBarMenuItem();
+            pin.Text = "固定到主屏幕";
+            pin.Click += (sender, e) =>
             {
                 // Tiles are matched by the VoiceId at the end of their URI, so VoiceId=1 does not
                 // match a tile for VoiceId=12.
@@ -70,7 +70,7 @@ namespace VoiceNotes
                     ShellTile.Create(new Uri("/PlayPage.xaml" + "?VoiceId=" + mv.VoiceId, UriKind.Relative), newTileData);
                 }
             };
-            this.ApplicationBar.MenuItems.Add(fiex);
+            this.ApplicationBar.MenuItems.Add(pin);
             ApplicationBarMenuItem EditInfo = new ApplicationBarMenuItem();
             EditInfo.Text = "编辑详细信息";
             EditInfo.Click += (sender, e) =>

@@ -31,9 +31,9 @@ namespace VoiceNotes
             ApplicationBar.Opacity = 0.99;
             ApplicationBar.Mode = ApplicationBarMode.Minimized;
             //创建托管方法的事件
-            ApplicationBarMenuItem AppBar = new ApplicationBarMenuItem();
-            AppBar.Text = "全部删除";
-            AppBar.Click += (s, e) =>
+            ApplicationBarMenuItem delAll = new ApplicationBarMenuItem();
+            delAll.Text = "全部删除";
+            delAll.Click += (s, e) =>
             {
                 var r = MessageBox.Show("你确定要删除所有记事吗?", "删除", MessageBoxButton.OKCancel);
                 //删除对话框
@@ -78,7 +78,7 @@ namespace VoiceNotes
                 }
             };
 
-            ApplicationBar.MenuItems.Add(AppBar);
+            ApplicationBar.MenuItems.Add(delAll);
         }
 
         private void lstVoice_SelectionChanged(object sender, SelectionChangedEventArgs e)
