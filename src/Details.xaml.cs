@@ -72,7 +72,7 @@ namespace VoiceNotes
                 {
                     // The id arrives as query text, and int.Parse throws if it is not numeric. An
                     // unknown id leaves mv null and the page empty.
-                    mv = App.VM.ItemsVoice.Where(x => x.VoiceId == int.Parse(query["VoiceId"].ToString())).FirstOrDefault();
+                    mv = App.VM.ItemsVoice.Where(x => x.VoiceId == int.Parse(query["VoiceId"])).FirstOrDefault();
                     if (mv != null)
                     {
                         this.tbTitle.Text = mv.Title;

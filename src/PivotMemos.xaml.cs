@@ -34,11 +34,11 @@ namespace VoiceNotes
             {
                 // The tag is looked up by position, TagId 1 being index 0, so TagId must run from
                 // 1 to the number of tags.
-                tbTagName.Text = App.VM.ItemsTag[int.Parse(query["TagId"].ToString()) - 1].TagName;
+                tbTagName.Text = App.VM.ItemsTag[int.Parse(query["TagId"]) - 1].TagName;
                 // OnNavigatedTo runs again on each return to this page, so without clearing, the
                 // notes would be listed twice.
                 items.Clear();
-                foreach (var voice in App.VM.ItemsVoice.Where(x => x.TagId == int.Parse(query["TagId"].ToString())))
+                foreach (var voice in App.VM.ItemsVoice.Where(x => x.TagId == int.Parse(query["TagId"])))
                     items.Add(voice);
                 
             }

@@ -137,7 +137,7 @@ namespace VoiceNotes
             if (NavigationContext.QueryString.ContainsKey("VoiceId"))
             {
                 // int.Parse throws on a non-numeric VoiceId in the query string.
-                mv = App.VM.ItemsVoice.Where(x => x.VoiceId == int.Parse(NavigationContext.QueryString["VoiceId"].ToString())).FirstOrDefault();
+                mv = App.VM.ItemsVoice.Where(x => x.VoiceId == int.Parse(NavigationContext.QueryString["VoiceId"])).FirstOrDefault();
                 if (mv != null)
                 {
                     FormatData fmat = new FormatData();
@@ -211,7 +211,7 @@ namespace VoiceNotes
             tsPlay += new TimeSpan(0, 0, 1);
             tbStart.Text = new FormatData().FTime(tsPlay);
             // Scales elapsed seconds to the 300-pixel track, e.g. 15 of 60 seconds gives 75.
-            rlPlayLen.Width = tsPlay.TotalSeconds * offset / ((double)mv.PlayLength) * 300d;
+            rlPlayLen.Width = tsPlay.TotalSeconds * offset / mv.PlayLength * 300d;
             if (this.IsEnd)
             {
                 playback.Stop();
@@ -246,8 +246,7 @@ namespace VoiceNotes
                     if (isoFileStream.Length > isoFileStream.Position + 32000)
                     {
                         BinaryReader binReader = new BinaryReader(isoFileStream);
-                        byte[] buffer = new byte[32000];
-                        buffer = binReader.ReadBytes(32000);
+                        byte[] buffer = binReader.ReadBytes(32000);
                         playback.SubmitBuffer(buffer);
                         allsize += 32000;
 

@@ -73,7 +73,7 @@ namespace VoiceNotes
                     App.VM.ItemsVoice.Clear();
 
                     ///记录删除voice之后的总数
-                    settings["SumVN"] = (int)(0x01);
+                    settings["SumVN"] = 1;
                     (ApplicationBar.MenuItems[0] as ApplicationBarMenuItem).IsEnabled = false;
                 }
             };
