@@ -33,8 +33,8 @@ namespace VoiceNotes
             appBarButtonSave.Click += (s, e) =>
             {
                 mv.Title = this.tbTitle.Text.Trim();
-                // Blank or whitespace-only remarks are stored as null, and line 74 turns null back
-                // into an empty box.
+                // Blank or whitespace-only remarks are stored as null, and OnNavigatedTo turns null
+                // back into an empty box.
                 mv.Remarks = this.tbRemarks.Text.Trim() == string.Empty ? null : this.tbRemarks.Text.Trim();
                 // Tag ids are 1-based and picker indexes are 0-based, so index 0 is saved as TagId
                 // 1.
@@ -142,8 +142,8 @@ namespace VoiceNotes
                     // The picture is written at 173x173 pixels with JPEG quality 75. The 0 is the
                     // orientation argument.
                     bitmap.SaveJpeg(stream, 173, 173, 0, 75);
-                    // The stream has already been read to its end by the decode on line 115. It is
-                    // rewound so line 134 can decode it again for the preview.
+                    // The stream has already been read to its end by the decode above. It is
+                    // rewound so the preview below can decode it again.
                     e.ChosenPhoto.Seek(0, SeekOrigin.Begin);
                     stream.Close();
                     mystore.Dispose();
