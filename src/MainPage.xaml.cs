@@ -61,7 +61,7 @@ namespace VoiceNotes {
             } else {
                 PhoneApplicationService.Current.ApplicationIdleDetectionMode = IdleDetectionMode.Enabled;
             }
-            ShowHubTitle();
+            ShowHubTiles();
         }
 
         protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs args) {
@@ -92,7 +92,7 @@ namespace VoiceNotes {
         }
         #endregion
 
-        private void ShowHubTitle() {
+        private void ShowHubTiles() {
             // The tiles are rebuilt on every visit, so the list shows notes changed on other
             // pages.
             wrapPanel.Children.Clear();
@@ -276,7 +276,7 @@ namespace VoiceNotes {
             tbTime.Text = new FormatData().FTime(tsLen);
             tbTips.Text = "";
             popup.IsOpen = false;
-            ShowHubTitle();
+            ShowHubTiles();
         }
     }
 }
